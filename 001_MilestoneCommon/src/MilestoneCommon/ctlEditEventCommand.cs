@@ -1,0 +1,30 @@
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Forms;
+using IR.Integriti.Integration.Interface;
+using IR.Util;
+
+namespace MilestoneCommon
+{
+    [System.Diagnostics.CodeAnalysis.SuppressMessage("ReSharper", "UnusedMember.Global")]
+    public partial class ctlEditEventCommand : DevExpress.XtraEditors.XtraUserControl, ICommandEditor
+    {
+        public ctlEditEventCommand()
+        {
+            InitializeComponent();
+        }
+
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden),
+        RefreshPropertiesAttribute(RefreshProperties.All),
+        CategoryAttribute("Data"), Bindable(true)
+        ]
+        public object DataSource { get { return ccmdBindingSource.DataSource; } set { ccmdBindingSource.DataSource = value; } }
+
+        public void InitializeControl(InterfaceTypes.DeviceInfo context)
+        {
+            var data = SerializeHelper.DeserializeItem<MilestoneRecorderData>(context.Attributes);
+            if (data != null)
+                eventCommandBS.DataSource = data.DefinedEvents;
+        }
+    }
+}
