@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 using IR.Integriti.Integration.Interface;
+using InterfaceTypes = IR.Integriti.Integration.Interface.InterfaceTypes;
 using IR.Util;
 
 namespace MilestoneCommon

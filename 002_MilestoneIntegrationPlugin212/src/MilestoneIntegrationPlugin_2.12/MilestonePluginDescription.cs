@@ -63,12 +63,8 @@ namespace MilestonePlugin.PluginDescription
 		{
 			HostInterface = hostInterface;
 
-			// initialize local cache
-			VideoDatabase.Initialize(HostInterface, PluginId, true);
-
-			// register local messages
-			MessageHandler.Initialize(VideoDatabase.GetInstance(IntegrationName), PluginName);
-			MessageProcessor.ProcessMessagesAsync(IntegrationName, HostInterface);
+			// start the Milestone SDK and the persisted connections' messaging
+			MilestoneSdkManager.InitializeManager(IntegrationName, HostInterface);
 
 			//Milestone Cpde from the SDK.
 			Environment.Initialize();
@@ -76,8 +72,7 @@ namespace MilestonePlugin.PluginDescription
 
 		public void Unload()
 		{
-			MessageHandler.Release(VideoDatabase.GetInstance(IntegrationName), PluginName);
-			MessageProcessor.Release();
+			MilestoneSdkManager.Shutdown();
 		}
 
 		public int RequiredVersionLicense { get { return 26; } }
@@ -141,7 +136,7 @@ namespace MilestonePlugin.PluginDescription
 					//try to deserialize the recorder data as the correct type
 					var recorderData = SerializeHelper.DeserializeItem<MilestoneRecorderData>(context.Attributes);
 					if (recorderData != null)
-						return recorderData.ToRecorderConnectionDetails();
+						return recorderData.Details;
 					//if deserialization fails we're creating a new device
 
 					//return the object for a new recorder
@@ -179,7 +174,7 @@ namespace MilestonePlugin.PluginDescription
 
 					//set just the editable values on the existing version of the recorder
 					//so we maintain the other properties and fields
-					existingRecorderData.SetFromEditableConfigObject(recorderConnection);
+					existingRecorderData.Details = recorderConnection;
 
 					var recorderAttributesString = SerializeHelper.SerializeItem(existingRecorderData);
 					return recorderAttributesString;
@@ -233,7 +228,7 @@ namespace MilestonePlugin.PluginDescription
 			var type = deviceInfo.DeviceType;
 
 			if (type == DeviceType.VideoCamera)
-				return new CameraConnection(deviceInfo, IntegrationName, HostInterface, PluginId);
+				return new MilestoneVideoViewer(deviceInfo, IntegrationName, HostInterface, RequiredVersionLicense);
 
 			return null;
 		}
@@ -250,12 +245,12 @@ namespace MilestonePlugin.PluginDescription
 
 		public List<DeviceInfo> RefreshChildDevices(DeviceInfo parentInfo)
 		{
-			return BaseChildDevicesRefresh.RefreshChildDevices(parentInfo, IntegrationName, HostInterface, PluginId);
+			return MilestoneRefreshChildDevices.RefreshChildDevices(parentInfo, IntegrationName, HostInterface, RequiredVersionLicense);
 		}
 
 		public void RefreshDevice(DeviceInfo deviceInfo)
 		{
-			MilestoneItemRefresher.RefreshMilestoneItem(deviceInfo, IntegrationName, HostInterface, PluginId);
+			MilestoneRefreshDevice.RefreshDevice(deviceInfo, IntegrationName, HostInterface, RequiredVersionLicense);
 		}
 
 		public void BeginPersistedConnection(DeviceInfo device)
@@ -263,51 +258,47 @@ namespace MilestonePlugin.PluginDescription
 			if (device.DeviceType != DeviceType.VideoRecorder)
 				return;
 
-			VideoDatabase.Initialize(HostInterface, PluginId, false);
-
-			VideoDatabase.AddOrUpdate(HostInterface, device);
-
-			MilestonePersistedConnection.StartConnection(device, HostInterface, IntegrationName, LPRInterface);
+			MilestonePersistedConnection.BeginPersistedConnection(device, HostInterface, IntegrationName, LPRInterface);
 		}
 
 		public void StopPersistedConnection(Guid deviceId)
 		{
-			MilestonePersistedConnection.StopConnection(deviceId);
+			MilestonePersistedConnection.StopPersistedConnection(deviceId);
 		}
 
 		public ExportCCTVFootageResult Export(ExportCCTVFootageRequest request)
 		{
-			var recorderInfo = request.Device?.Parent;
+			var recorderInfo = request.DeviceInfo?.ParentDevice;
 
 			if (recorderInfo == null)
 				return null;
 
 			var recorderDetails =
-				SerializeHelper.DeserializeItem<MilestoneRecorderData>(request.Device.Parent.Attributes)
-					.ToRecorderConnectionDetails();
+				SerializeHelper.DeserializeItem<MilestoneRecorderData>(request.DeviceInfo.ParentDevice.Attributes)
+					.Details;
 
-			var loggingOracle = new LoggingOracle(IntegrationName, HostInterface, recorderDetails.Name);
+			var loggingOracle = new LoggingOracle(IntegrationName, HostInterface, recorderDetails.LogVerbosity);
 
-			return ExportHandler.ExportCCTVFootage(request, recorderDetails, loggingOracle, null);
+			return MilestoneFootageExporter.Export(request, recorderDetails, loggingOracle, null);
 		}
 
 		public void SendPTZCommand(AdvancedCCTVPtzControlRequest request)
 		{
-			if (request?.Device == null)
+			if (request?.DeviceInfo == null)
 				throw new Exception("SendPTZCommand given null request");
 
 			var recorderDetails =
-				SerializeHelper.DeserializeItem<MilestoneRecorderData>(request.Device.Parent.Attributes)
-					.ToRecorderConnectionDetails();
+				SerializeHelper.DeserializeItem<MilestoneRecorderData>(request.DeviceInfo.ParentDevice.Attributes)
+					.Details;
 
-			var item = VideoDatabase.RetrieveItemById(request.Device, recorderDetails);
+			var item = MilestoneSdkManager.GetCameraItem(request.DeviceInfo, recorderDetails);
 
 			if (item == null)
-				throw new Exception("SendPTZCommand given invalid device guid: " + request.Device.ID + " which was not found on any connected recorders");
+				throw new Exception("SendPTZCommand given invalid device guid: " + request.DeviceInfo.ID + " which was not found on any connected recorders");
 
 			var camera = item;
 
-			PtzHandler.SendPTZCommand(new LoggingOracle(IntegrationName, HostInterface, recorderDetails.Name), request, recorderDetails, camera);
+			MilestonePTZController.SendPTZCommand(new LoggingOracle(IntegrationName, HostInterface, recorderDetails.LogVerbosity), request, recorderDetails, camera);
 		}
 
 		public Type RetrieveCommandEditorType(long commandId)
@@ -327,7 +318,7 @@ namespace MilestonePlugin.PluginDescription
 
 		public bool InvokeCommand(DeviceInfo deviceInfo, long commandId, string serializedCommandData)
 		{
-			return CommandInvoker.InvokeCommand(deviceInfo, (MilestoneCommandType)(int)commandId, SerializeHelper.DeserializeItem<BaseCommand>(serializedCommandData), IntegrationName, HostInterface, PluginId);
+			return MilestoneCommandInvoker.InvokeCommand(deviceInfo, (MilestoneCommandType)(int)commandId, SerializeHelper.DeserializeItem<BaseCommand>(serializedCommandData), IntegrationName, HostInterface, RequiredVersionLicense);
 		}
 
 		public static ILicencePlateRecognitionInterface LPRInterface { get; private set; }

@@ -1,4 +1,3 @@
-using IR.Integration.DatabaseTable;
 using System;
 using System.Net.Http;
 using System.Xml.Serialization;

@@ -14,22 +14,22 @@ public enum MilestoneCommandType
     [IRDescription("Trigger Event")]
     [CommandEditControlType(typeof(ctlEditEventCommand))]
     [CommandDataType(typeof(MilestoneEventCommand))]
-    [CommandSupportedDeviceTypes(DeviceType.Milestone)]
+    [CommandSupportedDeviceTypes(DeviceType.VideoRecorder)]
     //Event
     TriggerEvent = 1,
 
     //PTZ
-    [CommandSupportedDeviceTypes(DeviceType.Recorder)]
+    [CommandSupportedDeviceTypes(DeviceType.VideoCamera)]
     [CommandDataType(typeof(MilestonePtzComamndData))]
     [IRDescription("Send Camera To PTZ Preset")]
     PtzPreset = 2,
     
     [CommandDataType(typeof(MilestoneAddAlarmCommand))]
-    [CommandSupportedDeviceTypes(DeviceType.Recorder)]
+    [CommandSupportedDeviceTypes(DeviceType.VideoCamera)]
     [IRDescription("Add Alarm")]
     AddAlarm = 3,
     
-    [CommandSupportedDeviceTypes(DeviceType.Recorder)]
+    [CommandSupportedDeviceTypes(DeviceType.VideoRecorder)]
     [CommandDataType(typeof(MilestoneUpdateAlarmCommand))] 
     [IRDescription("Update Alarm")]
     UpdateAlarm = 4,

@@ -2,6 +2,7 @@ namespace MilestoneCommon.PluginDescription
 {
     using IR.Integration.Util;
     using IR.Integriti.Integration.Interface;
+    using InterfaceTypes = IR.Integriti.Integration.Interface.InterfaceTypes;
     using Support;
     using System;
     using System.Linq;

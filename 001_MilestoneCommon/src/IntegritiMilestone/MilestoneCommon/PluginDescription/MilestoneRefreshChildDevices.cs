@@ -7,7 +7,6 @@ namespace MilestoneCommon.PluginDescription
     using System.Collections.Generic;
     using System.Linq;
     using VideoOS.Platform;
-    using VideoOS.Platform.ConfigurationItems;
 
     public static class MilestoneRefreshChildDevices
     {

@@ -18,7 +18,7 @@ namespace MilestoneCommon.PluginDescription
             Licensing.EnsureVersionLicensed(hostInterface, requiredVersionNumber, false);
 
             var recorderDevice = 
-                deviceInfo.DeviceType == DeviceType.Recorder ? deviceInfo : deviceInfo.ParentDevice;
+                deviceInfo.DeviceType == DeviceType.VideoRecorder ? deviceInfo : deviceInfo.ParentDevice;
 
             var recorderInfo = SerializeHelper.DeserializeItem<MilestoneRecorderData>(recorderDevice.Attributes).Details;
 
