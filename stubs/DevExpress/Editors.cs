@@ -98,7 +98,16 @@ namespace DevExpress.XtraEditors
         readonly List<object> _values = new List<object>();
         object _editValue;
 
-        public LookUpEdit() { Properties = new RepositoryItemLookUpEdit(this); }
+        public LookUpEdit()
+        {
+            Properties = new RepositoryItemLookUpEdit(this);
+            // nothing chosen is stored as null, not DBNull, into what the editor is bound to
+            DataBindings.CollectionChanged += (s, e) =>
+            {
+                if (e.Element is Binding binding)
+                    binding.DataSourceNullValue = null;
+            };
+        }
 
         public RepositoryItemLookUpEdit Properties { get; }
 
@@ -109,7 +118,7 @@ namespace DevExpress.XtraEditors
             get => _editValue;
             set
             {
-                _editValue = value;
+                _editValue = value is DBNull ? null : value;
                 ShowValue();
                 EditValueChanged?.Invoke(this, EventArgs.Empty);
             }

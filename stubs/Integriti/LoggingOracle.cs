@@ -47,7 +47,6 @@ namespace IR.Integration.Util
 
         void Review(DeviceInfo source, DeviceInfo recorder, Transitions transition, string text, DateTime time, EventSnapshot snapshot = null)
         {
-            Info($"{transition} {source?.Name}: {text}");
             _host?.AddReviewEntry(new ReviewEntry { Source = source, Recorder = recorder, Transition = transition, Text = text, Time = time, Snapshot = snapshot });
         }
 

@@ -48,7 +48,7 @@ namespace VideoOS.Platform
         public Guid Kind { get; set; }
         public Guid ParentId { get; set; }
 
-        public string ObjectIdString => ObjectId.ToString().ToUpperInvariant();
+        public string ObjectIdString => ObjectId.ToString();
 
         public override string ToString() => $"{ServerId?.ServerHostname}/{ObjectIdString}";
 
