@@ -12,14 +12,14 @@ using DevExpress.XtraEditors.Repository;
 
 namespace DevExpress.Utils
 {
-    public enum FormatType { None, Numeric, DateTime, Custom }
+    public enum FormatType { None }
 
-    public enum HorzAlignment { Default, Near, Center, Far }
+    public enum HorzAlignment { Near }
 }
 
 namespace DevExpress.XtraEditors.Controls
 {
-    public enum ButtonPredefines { Combo, Ellipsis, Glyph }
+    public enum ButtonPredefines { Combo }
 
     public class EditorButton
     {

@@ -33,7 +33,6 @@ namespace VideoOS.Platform
         public Guid Id { get; set; }
         public string ServerHostname { get; set; }
         public int Serverport { get; set; } = 80;
-        public string ServerType { get; set; } = "XProtect";
 
         [XmlIgnore]
         public Uri Uri => new Uri($"http://{ServerHostname}:{Serverport}/");
