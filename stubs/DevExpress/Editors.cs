@@ -21,22 +21,16 @@ namespace DevExpress.XtraEditors.Controls
 {
     public enum ButtonPredefines { Combo }
 
+    /// <summary>A button of an editor; the stand-in's LookUpEdit shows the combo's own drop-down button.</summary>
     public class EditorButton
     {
-        public EditorButton(ButtonPredefines kind) { Kind = kind; }
-        public ButtonPredefines Kind { get; }
+        public EditorButton(ButtonPredefines kind) { }
     }
 
     public class LookUpColumnInfo
     {
-        public LookUpColumnInfo(string fieldName, string caption, int width, Utils.FormatType formatType, string formatString, bool visible, Utils.HorzAlignment alignment)
-        {
-            FieldName = fieldName;
-            Caption = caption;
-        }
-
-        public string FieldName { get; }
-        public string Caption { get; }
+        /// <summary>A column of the drop-down; the stand-in's list shows the DisplayMember alone.</summary>
+        public LookUpColumnInfo(string fieldName, string caption, int width, Utils.FormatType formatType, string formatString, bool visible, Utils.HorzAlignment alignment) { }
     }
 }
 

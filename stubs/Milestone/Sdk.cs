@@ -45,9 +45,8 @@ namespace VideoOS.Platform.SDK.UI
 {
     public static class Environment
     {
-        public static bool Initialized { get; private set; }
-
-        public static void Initialize() => Initialized = true;
+        /// <summary>The stand-in's client controls are plain Windows Forms controls and need no start.</summary>
+        public static void Initialize() { }
     }
 }
 
