@@ -8,13 +8,12 @@ using IR.Logging;
 
 namespace IR.Integriti.Integration.Interface
 {
-    /// <summary>What the host offers a plug-in: its log, its review, device states and the site's licence.</summary>
+    /// <summary>What the host offers a plug-in: its log, its review, and device states.</summary>
     public interface IHostInterface
     {
         void WriteLog(string integrationName, LogLevel level, string message);
         void AddReviewEntry(ReviewEntry entry);
         void UpdateDeviceState(Guid deviceId, DeviceState state, string description);
-        bool IsVersionLicensed(int versionLicense);
     }
 
     public interface ILicencePlateRecognitionInterface

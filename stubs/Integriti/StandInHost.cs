@@ -41,9 +41,6 @@ namespace IR.Integriti.Integration.Interface
         public void LicencePlateDetected(LicensePlateDetectedDetails details) =>
             Record(PlateReads, details, $"plate   {details.Plate} at {details.Camera?.Name}, {details.Confidence}%" + (details.Snapshot != null ? $", snapshot .{details.Snapshot.FileExtension}" : "") + $": {details.ExtraDetails}");
 
-        /// <summary>The site holds no licence for this integration.</summary>
-        public bool IsVersionLicensed(int versionLicense) => false;
-
         /// <summary>A copy of the records, taken under the lock (reports arrive on other threads).</summary>
         public List<T> Snapshot<T>(List<T> list)
         {

@@ -215,11 +215,9 @@ namespace IR.Integration.Util
 
     public static class Licensing
     {
-        /// <summary>Throws unless the site holds the version licence (the host answers for the site).</summary>
+        /// <summary>Stands in for the site's licence, which this site does not hold: always refuses.</summary>
         public static void EnsureVersionLicensed(IHostInterface hostInterface, int requiredVersionLicense, bool logRefusal = true)
         {
-            if (hostInterface != null && hostInterface.IsVersionLicensed(requiredVersionLicense))
-                return;
             var message = $"This integration requires version licence {requiredVersionLicense}, which this site is not licensed for.";
             if (logRefusal)
                 hostInterface?.WriteLog("Licensing", LogLevel.Error, message);
