@@ -196,13 +196,22 @@ namespace VideoOS.Platform.Data
             var file = System.IO.Path.Combine(Path, Filename + "." + Extension);
             Task.Run(() =>
             {
-                using (var output = File.Create(file))
-                    for (var i = 0; i < times.Count && !_ended; i++)
-                    {
-                        var frame = Frames.Render(camera, times[i]);
-                        output.Write(frame, 0, frame.Length);
-                        Progress = Math.Min(99, (i + 1) * 100 / times.Count);
-                    }
+                try
+                {
+                    using (var output = File.Create(file))
+                        for (var i = 0; i < times.Count && !_ended; i++)
+                        {
+                            var frame = Frames.Render(camera, times[i]);
+                            output.Write(frame, 0, frame.Length);
+                            Progress = Math.Min(99, (i + 1) * 100 / times.Count);
+                        }
+                }
+                catch (Exception e)
+                {
+                    LastErrorString = e.Message;
+                    LastError = 2;
+                    return;
+                }
                 Progress = 100;
                 Site.Print($"exported {times.Count} frames of camera {camera.Name}{Describe()} to {System.IO.Path.GetFileName(file)}");
             });
