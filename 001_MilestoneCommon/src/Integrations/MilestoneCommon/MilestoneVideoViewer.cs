@@ -138,7 +138,7 @@ namespace MilestoneCommon
             _cameraItem = MilestoneSdkManager.GetCameraItem(_deviceInfo, _details);
             if (_cameraItem == null)
             {
-                displayError(TS.TranslateFS("Unable to get camera item for camera id '{0}' device '{1}' in integration '{2}'", 0, IntegrationName, _deviceInfo.Name));
+                displayError(TS.TranslateFS("Unable to get camera item for camera id '{0}' device '{1}' in integration '{2}'", 0, _deviceInfo.Name, IntegrationName));
             }
             
             _loggingOracle.LogVideoViewerCameraRetrieved(_deviceInfo);
@@ -295,7 +295,7 @@ namespace MilestoneCommon
         /// <param name="startPlayback">Whether or not playback should be started from the given time.</param>
         public void GotoPlaybackTime(DateTime time, bool startPlayback)
         {
-            SendPlaybackCommand(new AdvancedCCTVPlaybackControlRequest() { Command = startPlayback ? PlaybackCommand.PlayForward : PlaybackCommand.Stop, GoToTime = time });
+            SendPlaybackCommand(new AdvancedCCTVPlaybackControlRequest() { Command = startPlayback ? PlaybackCommand.PlayForward : PlaybackCommand.GotoPlaybackTime, GoToTime = time });
         }
 
         /// <summary>
