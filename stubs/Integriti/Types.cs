@@ -131,8 +131,6 @@ namespace IR.Integriti.Integration.Interface
 
     public class AdvancedCCTVPtzControlRequest
     {
-        public AdvancedCCTVPtzControlRequest() { }
-
         public AdvancedCCTVPtzControlRequest(DeviceInfo deviceInfo, PtzCommand command, bool startMovement)
         {
             DeviceInfo = deviceInfo;

@@ -1,7 +1,6 @@
 // Stand-in for the Milestone MIP SDK's client controls (VideoOS.Platform.Client): plain Windows Forms controls
-// and controllers that keep the state the viewer sets, and the client's playback controllers.
+// and controllers that let the viewer run, and the client's playback controllers.
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Windows.Threading;
@@ -20,7 +19,6 @@ namespace VideoOS.Platform.Client
         public FQID CameraFQID { get; set; }
         public FQID PlaybackControllerFQID { get; set; }
         public bool Selected { get; set; }
-        public bool Connected { get; private set; }
         /// <summary>The part of the image shown (as fractions of it): the whole image unless digitally zoomed.</summary>
         public RectangleF DigitalZoomArea { get; set; } = new RectangleF(0, 0, 1, 1);
 
@@ -30,8 +28,8 @@ namespace VideoOS.Platform.Client
                 throw new InvalidOperationException("The image viewer has no camera");
         }
 
-        public void Connect() => Connected = true;
-        public void Disconnect() => Connected = false;
+        public void Connect() { }
+        public void Disconnect() { }
         public void Close() => Visible = false;
 
         public Bitmap GetCurrentDisplayedImageAsBitmap()
@@ -46,8 +44,6 @@ namespace VideoOS.Platform.Client
     {
         public FQID MicrophoneFQID { get; set; }
         public double Volume { get; set; } = 1.0;
-        public bool Connected { get; private set; }
-        public bool Live { get; private set; }
 
         public void Initialize()
         {
@@ -55,10 +51,10 @@ namespace VideoOS.Platform.Client
                 throw new InvalidOperationException("The audio player has no microphone");
         }
 
-        public void Connect() => Connected = true;
-        public void Disconnect() => Connected = false;
-        public void StartLive() => Live = true;
-        public void StartBrowse() => Live = false;
+        public void Connect() { }
+        public void Disconnect() { }
+        public void StartLive() { }
+        public void StartBrowse() { }
         public void Close() => Visible = false;
     }
 
@@ -69,72 +65,33 @@ namespace VideoOS.Platform.Client
     {
         public Dispatcher UIDispatcher { get; set; }
         public bool DoRetryConnect { get; set; }
-        public PcAudioRecorder Recorder { get; private set; }
-        public FQID SpeakerFQID { get; private set; }
-        public bool Transmitting { get; private set; }
+        PcAudioRecorder _recorder;
 
-        public void Init(PcAudioRecorder recorder) => Recorder = recorder;
+        public void Init(PcAudioRecorder recorder) => _recorder = recorder;
 
-        public bool Connect(FQID speaker, int timeoutMs)
-        {
-            SpeakerFQID = speaker;
-            return Recorder != null && speaker != null;
-        }
+        public bool Connect(FQID speaker, int timeoutMs) => _recorder != null && speaker != null;
 
-        public void TransmitStart() => Transmitting = SpeakerFQID != null;
-        public void TransmitStop() => Transmitting = false;
-
-        public void Close(int timeoutMs)
-        {
-            Transmitting = false;
-            SpeakerFQID = null;
-        }
-
-        public void Dispose() => Close(0);
-    }
-
-    /// <summary>A playback controller: the mode, time and command of the views it drives.</summary>
-    public class PlaybackController
-    {
-        public Mode Mode { get; internal set; }
-        public DateTime Time { get; internal set; }
-        public PlaybackCommandData LastCommand { get; internal set; }
+        public void TransmitStart() { }
+        public void TransmitStop() { }
+        public void Close(int timeoutMs) { }
+        public void Dispose() { }
     }
 
     public class ClientControl
     {
-        readonly Dictionary<Guid, PlaybackController> _controllers = new Dictionary<Guid, PlaybackController>();
-
         public static ClientControl Instance { get; } = new ClientControl();
 
         public ImageViewerControl GenerateImageViewerControl() => new ImageViewerControl();
         public AudioPlayerControl GenerateAudioPlayerControl() => new AudioPlayerControl();
         public PcAudioRecorder GeneratePcAudioRecorder() => new PcAudioRecorder();
 
-        public FQID GeneratePlaybackController()
-        {
-            var fqid = new FQID { ObjectId = Guid.NewGuid(), Kind = Kind.PlaybackController };
-            lock (_controllers) _controllers[fqid.ObjectId] = new PlaybackController();
-            return fqid;
-        }
+        public FQID GeneratePlaybackController() => new FQID { ObjectId = Guid.NewGuid(), Kind = Kind.PlaybackController };
 
-        /// <summary>A playback controller acts on a message: a mode change, or a playback command (moving to a time tells the views).</summary>
+        /// <summary>A playback controller acts on a message: moving to a time tells the views.</summary>
         internal void Playback(Message message, FQID controllerFqid)
         {
-            PlaybackController controller;
-            lock (_controllers)
-                if (!_controllers.TryGetValue(controllerFqid.ObjectId, out controller))
-                    return;
-            if (message.MessageId == MessageId.System.ModeChangeCommand)
-                controller.Mode = (Mode)message.Data;
-            else if (message.Data is PlaybackCommandData command)
-            {
-                controller.LastCommand = command;
-                if (command.Command != PlaybackCommandData.DirectToSpecificTime)
-                    return;
-                controller.Time = command.DateTime;
+            if (message.Data is PlaybackCommandData command && command.Command == PlaybackCommandData.DirectToSpecificTime)
                 EnvironmentManager.Instance.Notify(new Message("UpdateItemMessage", command.DateTime), controllerFqid);
-            }
         }
     }
 }

@@ -62,9 +62,6 @@ namespace VideoOS.Platform
         internal readonly List<Item> Children = new List<Item>();
         internal XElement Element;
 
-        // what the VMS does with a camera: the stand-in keeps its position and movement
-        internal double Pan, Tilt, Zoom;
-
         public FQID FQID { get; set; }
         public string Name { get; set; }
         public Dictionary<string, string> Properties { get; } = new Dictionary<string, string>();

@@ -57,9 +57,6 @@ namespace VideoOS.Platform
             if (kind == Kind.Server)
                 server = new ServerId { Id = id, ServerHostname = item.Properties["Address"], Serverport = (int?)e.Attribute("Port") ?? 80 };
             item.FQID = new FQID { ServerId = server, ObjectId = id, Kind = kind, ParentId = parent?.FQID.ObjectId ?? Guid.Empty };
-            item.Pan = (double?)e.Attribute("Pan") ?? 0;
-            item.Tilt = (double?)e.Attribute("Tilt") ?? 0;
-            item.Zoom = (double?)e.Attribute("Zoom") ?? 0;
             _items.Add(item);
             foreach (var child in e.Elements("Item"))
                 item.Children.Add(Parse(child, item, server));
@@ -227,17 +224,10 @@ namespace VideoOS.Platform
                     break;
                 case MessageId.Control.PTZMoveAbsoluteCommand:
                     var to = (PTZMoveAbsoluteCommandData)message.Data;
-                    item.Pan = to.Pan;
-                    item.Tilt = to.Tilt;
-                    item.Zoom = to.Zoom;
                     Print($"camera {item.Name} moves to pan {to.Pan}, tilt {to.Tilt}, zoom {to.Zoom} at speed {to.Speed}");
                     break;
                 case MessageId.Control.TriggerCommand when item.FQID.Kind == Kind.Preset:
-                    var camera = item.Parent;
-                    camera.Pan = item.Pan;
-                    camera.Tilt = item.Tilt;
-                    camera.Zoom = item.Zoom;
-                    Print($"camera {camera.Name} goes to preset {item.Name} (pan {item.Pan}, tilt {item.Tilt}, zoom {item.Zoom})");
+                    Print($"camera {item.Parent.Name} goes to preset {item.Name} (pan {item.Attribute("Pan")}, tilt {item.Attribute("Tilt")}, zoom {item.Attribute("Zoom")})");
                     break;
                 case MessageId.Control.TriggerCommand when item.FQID.Kind == Kind.TriggerEvent:
                     Print($"user-defined event {item.Name} triggered");
