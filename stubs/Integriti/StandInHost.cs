@@ -1,5 +1,5 @@
 // Stand-in for the Integriti host itself (Integration Server / client): it hands a plug-in this host interface
-// and records what the plug-in reports. It stands in for the site's licence too, and always refuses it.
+// and records what the plug-in reports. The site's licence is the SDK stand-in's Licensing, which always refuses.
 using System;
 using System.Collections.Generic;
 using System.IO;
