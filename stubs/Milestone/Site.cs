@@ -1,8 +1,9 @@
 // Stand-in for the Milestone XProtect VMS: the site it serves, read from a site file (XML) that the setting
-// MILESTONE_SITE names (else MilestoneSite.xml beside the program). The file holds the users that may log in,
-// the item tree (<Item Kind=".." Id=".." Name=".."> with <Property Name=".." Value=".."/>; cameras carry State,
-// RecordedFrom and RecordedTo, presets Pan, Tilt and Zoom), and the <Alarm>, <Event> and <Analytics> (with
-// <Object> and <Snapshot/>) that the VMS raises once a client subscribes. What the VMS does prints one line.
+// MILESTONE_SITE names (else MilestoneSite.xml beside the program). The file holds the users that may log in
+// (basic, or Windows with Type="Windows"), the item tree (<Item Kind=".." Id=".." Name=".."> with
+// <Property Name=".." Value=".."/>; cameras carry State, RecordedFrom and RecordedTo, presets Pan, Tilt and Zoom),
+// and the <Alarm>, <Event> and <Analytics> (with <Object> and <Snapshot/>) that the VMS raises once a client
+// subscribes. What the VMS does prints one line.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -86,9 +87,10 @@ namespace VideoOS.Platform
             var server = Server(uri) ?? throw new WebException($"No VMS server answers at {uri}");
             if (added.Item2 && uri.Scheme != Uri.UriSchemeHttps)
                 throw new WebException($"Only a secure connection is allowed, but {uri} is not secure");
-            var credential = added.Item1?.GetCredential(uri, "Basic");
-            if (!_root.Elements("User").Any(u => string.Equals((string)u.Attribute("Name"), credential?.UserName, StringComparison.OrdinalIgnoreCase) && (string)u.Attribute("Password") == credential.Password))
-                throw new UnauthorizedAccessException($"The VMS refused the login of '{credential?.UserName}'");
+            // a basic user logs in with the Basic scheme, a Windows user (Type="Windows") with Negotiate
+            bool Accepts(XElement u, NetworkCredential c) => c != null && string.Equals((string)u.Attribute("Name"), c.UserName, StringComparison.OrdinalIgnoreCase) && (string)u.Attribute("Password") == c.Password;
+            if (!_root.Elements("User").Any(u => Accepts(u, added.Item1?.GetCredential(uri, (string)u.Attribute("Type") == "Windows" ? "Negotiate" : "Basic"))))
+                throw new UnauthorizedAccessException($"The VMS refused the login of '{(added.Item1?.GetCredential(uri, "Basic") ?? added.Item1?.GetCredential(uri, "Negotiate"))?.UserName}'");
             lock (Sync) LoggedIn.Add(server.FQID.ServerId.Id);
         }
 
@@ -139,14 +141,13 @@ namespace VideoOS.Platform
 
         static Alarm ToAlarm(XElement e)
         {
-            var rule = (string)e.Attribute("Rule");
             return new Alarm
             {
                 EventHeader = Header(e, Source(e)),
                 State = (int?)e.Attribute("State") ?? 1,
                 StateName = (string)e.Attribute("StateName") ?? "New",
                 AssignedTo = (string)e.Attribute("AssignedTo"),
-                RuleList = rule == null ? null : new List<Rule> { new Rule { Name = rule } },
+                RuleList = e.Attributes("Rule").Select(r => new Rule { Name = (string)r }).ToList(),
             };
         }
 
