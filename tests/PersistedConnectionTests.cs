@@ -1,6 +1,7 @@
 using System.Linq;
 using IR.Integriti.Integration.Interface;
 using IR.Integriti.Integration.Interface.InterfaceTypes;
+using MilestoneCommon;
 using Xunit;
 
 namespace MilestoneIntegration.Tests
@@ -45,6 +46,22 @@ namespace MilestoneIntegration.Tests
                 Assert.Equal(Transitions.Error, failed.Transition);
                 Assert.Contains("refused the login of 'admin'", failed.Text);
             }
+        }
+
+        [Theory]
+        [InlineData(LoginType.Windows, "guard", "watch", "localhost")]
+        [InlineData(LoginType.Basic, "admin", "secret", "http://localhost:80")]
+        public void A_windows_user_and_an_address_with_scheme_and_port_log_in(LoginType authType, string name, string password, string address)
+        {
+            using (var h = new Harness(d =>
+                   {
+                       d.AuthType = authType;
+                       d.Domain = "CORP";
+                       d.Name = name;
+                       d.Password = password;
+                       d.Address = address;
+                   }))
+                Assert.Equal(Transitions.OnlineTick, h.Host.Snapshot(h.Host.Review)[0].Transition);
         }
 
         [Fact]

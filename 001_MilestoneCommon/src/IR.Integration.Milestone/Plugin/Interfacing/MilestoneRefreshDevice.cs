@@ -67,6 +67,7 @@ public static class MilestoneRefreshDevice
         catch (Exception e)
         {
             logging.WriteExceptionToLog("Error trying to refresh Event list.", e);
+            if (!MilestonePersistedConnection.PersistedConnectionEnabled(deviceInfo.ID)) MilestoneSdkManager.RemoveConnection(deviceInfo.ID);
         }
     }
     

@@ -139,7 +139,7 @@ namespace MilestoneCommon
                 else if (recorderData.AuthType == LoginType.Windows)
                 {
                     VideoOS.Platform.SDK.Environment.AddServer(recorderData.AllowSecureConnectionOnly, serverUri,
-                        VideoOS.Platform.Login.Util.BuildCredentialCache(serverUri, recorderData.Domain + "\\" + recorderData.Name, recorderData.Password, "Basic"), false);
+                        VideoOS.Platform.Login.Util.BuildCredentialCache(serverUri, recorderData.Domain + "\\" + recorderData.Name, recorderData.Password, "Negotiate"), false);
                 }
                 else if (recorderData.AuthType == LoginType.WindowsDefault)
                 {
@@ -180,7 +180,7 @@ namespace MilestoneCommon
 
         public static Uri BuildConnectionUri(RecorderConnectionDetails recorderData)
         {
-            return new Uri(recorderData.Address.StartsWith("http://") ? recorderData.Address : "http://" + recorderData.Address);
+            return new Uri(recorderData.Address.Contains("://") ? recorderData.Address : "http://" + recorderData.Address);
         }
 
         internal static bool RegisterDevice(DeviceInfo deviceInfo)
@@ -219,9 +219,13 @@ namespace MilestoneCommon
 
         public static bool IsServerConnected(DeviceInfo deviceInfo)
         {
-            if (!_connectedServers.TryGetValue(deviceInfo.ID, out var serverUri))
+            Uri serverUri;
+            lock (_sync)
             {
-                return false;
+                if (!_connectedServers.TryGetValue(deviceInfo.ID, out serverUri))
+                {
+                    return false;
+                }
             }
 
             return IsServerConnected(serverUri);
@@ -275,7 +279,7 @@ namespace MilestoneCommon
 
                 foreach (var s in Configuration.Instance.GetItemsByKind(Kind.Server).ToList())
                 {
-                    if (s.FQID.ServerId.Uri.Host.Equals(details.Address, StringComparison.OrdinalIgnoreCase))
+                    if (s.FQID.ServerId.Uri.Host.Equals(check.Host, StringComparison.OrdinalIgnoreCase))
                     {
                         return s;
                     }
