@@ -15,12 +15,13 @@ namespace MilestoneIntegration.Tests
         {
             using (var h = new Harness(d => d.AutoSaveEventSnapshotsToEvidence = "LPR"))
             {
-                Harness.Until(() => h.Host.Snapshot(h.Host.PlateReads).Any() && h.Host.Snapshot(h.Host.DeviceStates).Count == 2 && Review(h, "ObjectAppeared") != null);
+                Harness.Until(() => h.Host.Snapshot(h.Host.PlateReads).Any() && h.Host.Snapshot(h.Host.DeviceStates).Count == 2 && Review(h, "ObjectAppeared") != null && Review(h, "Camera moved") != null);
 
                 Assert.Equal(Transitions.OnlineTick, Review(h, "Persisted connection started").Transition);
                 var alarm = Review(h, "Person at the door");
                 Assert.Equal(Transitions.MotionStarted, alarm.Transition);
                 Assert.Equal("Front Door", alarm.Source.Name);
+                Assert.Equal(Transitions.AlarmTick, Review(h, "Camera moved").Transition);
                 Assert.Equal(Transitions.MotionStarted, Review(h, "MotionStarted: Milestone Event Type").Transition);
                 Assert.Equal(Transitions.EventOnlineTick, Review(h, "Online: MotionStarted").Transition);
 

@@ -523,7 +523,7 @@ namespace MilestoneCommon.PluginDescription
                 };
             }
 
-            var ruleName = alarm?.RuleList?[0]?.Name ?? string.Empty;
+            var ruleName = alarm?.RuleList?.FirstOrDefault()?.Name ?? string.Empty;
 
             connectionDetails.LoggingOracle.LogAlarm(source, connectionDetails.Device,
                 alarm.EventHeader.Type, $"{alarm.EventHeader.Message}, {alarm.EventHeader.PriorityName}, {alarm.StateName}, {ruleName}", GetTransitionValue(ruleName, Transitions.AlarmTick),
@@ -550,8 +550,8 @@ namespace MilestoneCommon.PluginDescription
             {
                 if (!ConnectionsByRecorderId.TryGetValue(groupByServerId.Key.Id, out var connectionDetails))
                 {
-                   var baseEvent = genericEventCollection.FirstOrDefault(c => c.EventHeader.Source.FQID.ServerId.Id == groupByServerId.Key.Id);
-                   var deviceItem = Configuration.Instance.GetItem(baseEvent.EventHeader.Source.FQID);
+                   var baseEvent = genericEventCollection.FirstOrDefault(c => c.EventHeader.Source?.FQID?.ServerId?.Id == groupByServerId.Key.Id);
+                   var deviceItem = Configuration.Instance.GetItem(baseEvent?.EventHeader.Source.FQID);
                     if (deviceItem == null) continue;
                    ConnectionsByRecorderId.TryGetValue(deviceItem.FQID.ParentId, out connectionDetails);
                 }
@@ -578,7 +578,7 @@ namespace MilestoneCommon.PluginDescription
                                     }
                                 }
 
-                                if (persistedConnection.Value.LoginDetails.Address.Contains(eventRecord.EventHeader.Source.FQID.ServerId.ServerHostname))
+                                if (eventRecord.EventHeader.Source != null && persistedConnection.Value.LoginDetails.Address.Contains(eventRecord.EventHeader.Source.FQID.ServerId.ServerHostname))
                                 {
                                     connectionDetails = persistedConnection.Value;
                                     persistedConnection.Value.DeviceMap.TryGetValue(eventRecord.EventHeader.Source?.FQID?.ObjectId ?? Guid.Empty, out source);
@@ -652,7 +652,7 @@ namespace MilestoneCommon.PluginDescription
                     }
                     catch (Exception ex)
                     {
-                        connectionDetails.LoggingOracle.WriteExceptionToLog("Encountered error while sending event to Integriti.", ex);
+                        (connectionDetails?.LoggingOracle ?? new LoggingOracle(IntegrationName)).WriteExceptionToLog("Encountered error while sending event to Integriti.", ex);
                     }
                 }
             }
@@ -688,7 +688,7 @@ namespace MilestoneCommon.PluginDescription
             {
                 if (!ConnectionsByRecorderId.TryGetValue(groupByServerId.Key.Id, out var connectionDetails))
                 {
-                    var itemState = collection.SingleOrDefault(c => c.FQID.ObjectId == groupByServerId.Key.Id);
+                    var itemState = collection.FirstOrDefault(c => c.FQID.ServerId.Id == groupByServerId.Key.Id);
                     var deviceItem = Configuration.Instance.GetItem(itemState.FQID);
                     if (deviceItem == null) continue;
 
