@@ -241,7 +241,8 @@ namespace MilestoneCommon
             switch (request.Command)
             {
                 case PlaybackCommand.Stop:
-                    return;
+                    commandData.Command = PlaybackCommandData.Stop;
+                    break;
                 case PlaybackCommand.PlayForward:
                     commandData.Command = PlaybackCommandData.PlayForward;
                     commandData.Speed = 1;
@@ -267,7 +268,7 @@ namespace MilestoneCommon
                     break;
                 case PlaybackCommand.FastReverse:
                     commandData.Command = PlaybackCommandData.PlayReverse;
-                    commandData.Speed = request.Speed < 0 ? request.Speed : 4;
+                    commandData.Speed = request.Speed < 0 ? -request.Speed : 4;
                     break;
                 case PlaybackCommand.GotoPlaybackTime:
                 case PlaybackCommand.Snapshot:
@@ -279,10 +280,11 @@ namespace MilestoneCommon
             }
             if (_currentStreamMode != StreamMode.StreamPlayback || request.GoToTime != DateTimeOffset.MinValue)
             {
+                var goToTime = request.GoToTime != DateTimeOffset.MinValue ? request.GoToTime : DateTimeOffset.Now;
                 SendAudioCommand(AudioCommand.AudioCease, 0);
-                _loggingOracle.LogVideoViewerPlaybackTime(_deviceInfo, request.GoToTime);
+                _loggingOracle.LogVideoViewerPlaybackTime(_deviceInfo, goToTime);
                 EnvironmentManager.Instance.SendMessage(new Message(MessageId.System.ModeChangeCommand, Mode.Review), _clientControlPlaybackController);
-                EnvironmentManager.Instance.SendMessage(new Message("ControlPlaybackMessage", new PlaybackCommandData() { Command = PlaybackCommandData.DirectToSpecificTime, DateTime = request.GoToTime.UtcDateTime }), _clientControlPlaybackController);
+                EnvironmentManager.Instance.SendMessage(new Message("ControlPlaybackMessage", new PlaybackCommandData() { Command = PlaybackCommandData.DirectToSpecificTime, DateTime = goToTime.UtcDateTime }), _clientControlPlaybackController);
                 _currentStreamMode = StreamMode.StreamPlayback;
             }
             EnvironmentManager.Instance.SendMessage(new Message("ControlPlaybackMessage", commandData), _clientControlPlaybackController);
