@@ -129,11 +129,11 @@ namespace MilestoneCommon
             {
                 if (VideoOS.Platform.SDK.Environment.IsServerConnected(serverUri))
                 {
-                    var serverItem = GetServerItem(recorderData)?.FQID;
+                    var serverFqid = GetServerItem(recorderData)?.FQID;
 
-                    if (serverItem != null)
+                    if (serverFqid != null)
                     {
-                        VideoOS.Platform.SDK.Environment.ReloadConfiguration(serverItem);
+                        VideoOS.Platform.SDK.Environment.ReloadConfiguration(serverFqid);
                     }
                 }
                 else if (recorderData.AuthType == LoginType.Windows)

@@ -421,20 +421,20 @@ namespace MilestoneCommon
                 return;
             _loggingOracle.LogVideoViewerAudioControlInitialising(_deviceInfo);
             var camRelatedAudio = _cameraItem.GetRelated();
-            foreach (var rltdItem in camRelatedAudio)
+            foreach (var relatedItem in camRelatedAudio)
             {
-                if (_serverMicrophone == null && rltdItem.FQID.Kind == Kind.Microphone)
+                if (_serverMicrophone == null && relatedItem.FQID.Kind == Kind.Microphone)
                 {
-                    _serverMicrophone = rltdItem;
+                    _serverMicrophone = relatedItem;
                     _loggingOracle.WriteToLog(IR.Logging.LogLevel.Verbose, "Server Microphone found '" + _serverMicrophone.Name + "' for camera '" + _cameraItem.Name + "'");
                     _audioPlayerControl.MicrophoneFQID = _serverMicrophone.FQID;
                     _audioPlayerControl.Initialize();
                     continue;
                 }
 
-                if (_serverSpeaker == null && rltdItem.FQID.Kind == Kind.Speaker)
+                if (_serverSpeaker == null && relatedItem.FQID.Kind == Kind.Speaker)
                 {
-                    _serverSpeaker = rltdItem;
+                    _serverSpeaker = relatedItem;
                     _loggingOracle.WriteToLog(IR.Logging.LogLevel.Verbose, "Server Speaker found '" + _serverSpeaker.Name + "' for camera '" + _cameraItem.Name + "'");
                     _speakerController.Close(0);
                     _speakerController.Init(ClientControl.Instance.GeneratePcAudioRecorder());
@@ -444,9 +444,9 @@ namespace MilestoneCommon
             _audioVolume = _audioPlayerControl.Volume;
             _audioControlInitialised = true;
         }
-        private void VolumeIncrement(double newVolume)
+        private void VolumeIncrement(double increment)
         {
-            var finalVol = _audioVolume + newVolume;
+            var finalVol = _audioVolume + increment;
             if (finalVol <= 0)
             {
                 if (_audioVolume == 0)

@@ -5,8 +5,8 @@ namespace MilestoneCommon
         private System.ComponentModel.IContainer components = null;
         private DevExpress.XtraEditors.LookUpEdit eventLookUpEdit;
         private DevExpress.XtraEditors.LabelControl eventLabel;
-        private System.Windows.Forms.BindingSource eventCommandBS;
-        private System.Windows.Forms.BindingSource ccmdBindingSource;
+        private System.Windows.Forms.BindingSource eventsBindingSource;
+        private System.Windows.Forms.BindingSource commandBindingSource;
 
         protected override void Dispose(bool disposing)
         {
@@ -22,25 +22,25 @@ namespace MilestoneCommon
             this.components = new System.ComponentModel.Container();
             this.eventLookUpEdit = new DevExpress.XtraEditors.LookUpEdit();
             this.eventLabel = new DevExpress.XtraEditors.LabelControl();
-            this.ccmdBindingSource = new System.Windows.Forms.BindingSource(this.components);
-            this.eventCommandBS = new System.Windows.Forms.BindingSource(this.components);
+            this.commandBindingSource = new System.Windows.Forms.BindingSource(this.components);
+            this.eventsBindingSource = new System.Windows.Forms.BindingSource(this.components);
             ((System.ComponentModel.ISupportInitialize)(this.eventLookUpEdit.Properties)).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)(this.ccmdBindingSource)).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)(this.eventCommandBS)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.commandBindingSource)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.eventsBindingSource)).BeginInit();
             this.SuspendLayout();
             // 
             // eventLookUpEdit
             // 
             this.eventLookUpEdit.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.eventLookUpEdit.DataBindings.Add(new System.Windows.Forms.Binding("EditValue", this.ccmdBindingSource, "EventFQID", true));
+            this.eventLookUpEdit.DataBindings.Add(new System.Windows.Forms.Binding("EditValue", this.commandBindingSource, "EventFQID", true));
             this.eventLookUpEdit.Location = new System.Drawing.Point(58, 12);
             this.eventLookUpEdit.Name = "eventLookUpEdit";
             this.eventLookUpEdit.Properties.Buttons.AddRange(new DevExpress.XtraEditors.Controls.EditorButton[] {
             new DevExpress.XtraEditors.Controls.EditorButton(DevExpress.XtraEditors.Controls.ButtonPredefines.Combo)});
             this.eventLookUpEdit.Properties.Columns.AddRange(new DevExpress.XtraEditors.Controls.LookUpColumnInfo[] {
             new DevExpress.XtraEditors.Controls.LookUpColumnInfo("Name", "Name", 37, DevExpress.Utils.FormatType.None, "", true, DevExpress.Utils.HorzAlignment.Near)});
-            this.eventLookUpEdit.Properties.DataSource = this.eventCommandBS;
+            this.eventLookUpEdit.Properties.DataSource = this.eventsBindingSource;
             this.eventLookUpEdit.Properties.DisplayMember = "Name";
             this.eventLookUpEdit.Properties.NullText = "Select an Event...";
             this.eventLookUpEdit.Properties.ValueMember = "ItemFQID";
@@ -55,13 +55,13 @@ namespace MilestoneCommon
             this.eventLabel.TabIndex = 1;
             this.eventLabel.Text = "Event:";
             // 
-            // ccmdBindingSource
+            // commandBindingSource
             // 
-            this.ccmdBindingSource.DataSource = typeof(MilestoneCommon.MilestoneEventCommand);
+            this.commandBindingSource.DataSource = typeof(MilestoneCommon.MilestoneEventCommand);
             // 
-            // eventCommandBS
+            // eventsBindingSource
             // 
-            this.eventCommandBS.DataSource = typeof(MilestoneCommon.MilestoneItemData);
+            this.eventsBindingSource.DataSource = typeof(MilestoneCommon.MilestoneItemData);
             // 
             // ctlEditEventCommand
             // 
@@ -72,8 +72,8 @@ namespace MilestoneCommon
             this.Name = "ctlEditEventCommand";
             this.Size = new System.Drawing.Size(314, 44);
             ((System.ComponentModel.ISupportInitialize)(this.eventLookUpEdit.Properties)).EndInit();
-            ((System.ComponentModel.ISupportInitialize)(this.ccmdBindingSource)).EndInit();
-            ((System.ComponentModel.ISupportInitialize)(this.eventCommandBS)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.commandBindingSource)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.eventsBindingSource)).EndInit();
             this.ResumeLayout(false);
             this.PerformLayout();
         }

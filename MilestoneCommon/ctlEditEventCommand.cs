@@ -19,13 +19,13 @@ namespace MilestoneCommon
         RefreshPropertiesAttribute(RefreshProperties.All),
         CategoryAttribute("Data"), Bindable(true)
         ]
-        public object DataSource { get { return ccmdBindingSource.DataSource; } set { ccmdBindingSource.DataSource = value; } }
+        public object DataSource { get { return commandBindingSource.DataSource; } set { commandBindingSource.DataSource = value; } }
 
         public void InitializeControl(InterfaceTypes.DeviceInfo context)
         {
             var data = SerializeHelper.DeserializeItem<MilestoneRecorderData>(context.Attributes);
             if (data != null)
-                eventCommandBS.DataSource = data.DefinedEvents;
+                eventsBindingSource.DataSource = data.DefinedEvents;
         }
     }
 }

@@ -39,12 +39,12 @@ namespace MilestoneCommon.PluginDescription
             var outputFile = Path.GetTempFileName();
             string fileNameWithNewExtension = null;
 
-            var agileExport = GetExporter(recorderData, outputFile);
+            var exporter = GetExporter(recorderData, outputFile);
 
             try
             {
-                agileExport.Path = Path.GetDirectoryName(outputFile);
-                agileExport.Init();
+                exporter.Path = Path.GetDirectoryName(outputFile);
+                exporter.Init();
 
                 MilestoneSdkManager.RegisterDevice(exportCCTV.DeviceInfo.ParentDevice);
 
@@ -52,22 +52,22 @@ namespace MilestoneCommon.PluginDescription
                         MilestoneSdkManager.GetCameraItem(exportCCTV.DeviceInfo, recorderData) ??
                         throw new Exception("Milestone Camera Not Found. Ensure that Camera exists on recorder.");
 
-                agileExport.CameraList = new List<VideoOS.Platform.Item>() { cameraItem };
-                agileExport.AudioList = cameraItem.GetRelated().Where(t => t.FQID.Kind == VideoOS.Platform.Kind.Microphone).ToList();
+                exporter.CameraList = new List<VideoOS.Platform.Item>() { cameraItem };
+                exporter.AudioList = cameraItem.GetRelated().Where(t => t.FQID.Kind == VideoOS.Platform.Kind.Microphone).ToList();
 
-                if (agileExport.StartExport(exportCCTV.StartTime.UtcDateTime, exportCCTV.EndTime.UtcDateTime) == false)
+                if (exporter.StartExport(exportCCTV.StartTime.UtcDateTime, exportCCTV.EndTime.UtcDateTime) == false)
                 {
-                    throw new Exception("Export Failed: " + agileExport.LastErrorString);
+                    throw new Exception("Export Failed: " + exporter.LastErrorString);
                 }
 
                 int progress = 0;
                 do
                 {
-                    progress = agileExport.Progress;
+                    progress = exporter.Progress;
 
-                    if (agileExport.LastError > 0)
+                    if (exporter.LastError > 0)
                     {
-                        throw new Exception(agileExport.LastErrorString);
+                        throw new Exception(exporter.LastErrorString);
                     }
 
                     Thread.Sleep(100);
@@ -91,7 +91,7 @@ namespace MilestoneCommon.PluginDescription
             }
             finally
             {
-                agileExport.EndExport();
+                exporter.EndExport();
 
                 if(File.Exists(outputFile))
                 {

@@ -22,10 +22,10 @@ namespace MilestoneCommon.PluginDescription
                 oracle.LogRefreshChildDevicesUnableToConnect(parentInfo);
             }
             oracle.LogRefreshChildDevicesConnected(parentInfo);
-            var cameras = Configuration.Instance.GetItems().ToList();
-            foreach (var camera in cameras)
+            var items = Configuration.Instance.GetItems().ToList();
+            foreach (var hardware in items)
             {
-                if (!camera.Properties.TryGetValue("HWAddress", out var address))
+                if (!hardware.Properties.TryGetValue("HWAddress", out var address))
                 {
                     continue;
                 }
@@ -35,7 +35,7 @@ namespace MilestoneCommon.PluginDescription
                     continue;
                 }
 
-                foreach (var child in MilestoneSdkManager.FindChildrenOfKind(camera, Kind.Camera))
+                foreach (var child in MilestoneSdkManager.FindChildrenOfKind(hardware, Kind.Camera))
                 {
                     newChildren.Add(DeviceHelper.CreateOrUpdateChildDevice(parentInfo.ChildrenDevices, child.FQID.ObjectId, child.Name));
                 }
