@@ -115,7 +115,7 @@ namespace MilestoneCommon
                 VideoOS.Platform.SDK.Environment.Logout(serverUri);
                 VideoOS.Platform.SDK.Environment.RemoveServer(serverUri);
 
-                var removed = _connectedServers.Remove(recorderKey);
+                _connectedServers.Remove(recorderKey);
 
                 new LoggingOracle(LastIntegrationName).WriteToLog(LogLevel.Debug, "SDK manager removed");
             }

@@ -383,7 +383,7 @@ namespace MilestoneCommon
                     _audioPlayerControl.Disconnect();
                     break;
                 case AudioCommand.AudioSetVolume:
-                    VolumeSet(1.0 * (argument / (double)100));
+                    VolumeSet(VOLUME_SET * (argument / 100.0));
                     break;
                 case AudioCommand.AudioVolumeUp1:
                     VolumeIncrement(VOLUME_INCREMENT);
@@ -438,7 +438,7 @@ namespace MilestoneCommon
                     _loggingOracle.WriteToLog(IR.Logging.LogLevel.Verbose, "Server Speaker found '" + _serverSpeaker.Name + "' for camera '" + _cameraItem.Name + "'");
                     _speakerController.Close(0);
                     _speakerController.Init(ClientControl.Instance.GeneratePcAudioRecorder());
-                    var correctInit = _speakerController.Connect(_serverSpeaker.FQID, 0);
+                    _speakerController.Connect(_serverSpeaker.FQID, 0);
                 }
             }
             _audioVolume = _audioPlayerControl.Volume;

@@ -122,7 +122,7 @@ namespace MilestoneCommon.PluginDescription
                                 StateName = "New"
                             };
 
-                            var result = VideoOS.Platform.EnvironmentManager.Instance.SendMessage(
+                            VideoOS.Platform.EnvironmentManager.Instance.SendMessage(
                                 new VideoOS.Platform.Messaging.Message("AddAlarm") { Data = alarm } );
                         });
 

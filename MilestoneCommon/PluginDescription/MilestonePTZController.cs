@@ -210,13 +210,13 @@ namespace MilestoneCommon.PluginDescription
                     return true;
 
                 case InterfaceTypes.PtzCommand.AbsolutePosition:
-                    var data = new PTZMoveAbsoluteCommandData();
+                    var data = new PTZMoveAbsoluteCommandData
                     {
-                        data.Pan = request.AbsolutePositionX;
-                        data.Tilt = request.AbsolutePositionY;
-                        data.Zoom = request.AbsolutePositionZ;
-                        data.Speed = request.AbsoluteSpeed;
-                    }
+                        Pan = request.AbsolutePositionX,
+                        Tilt = request.AbsolutePositionY,
+                        Zoom = request.AbsolutePositionZ,
+                        Speed = request.AbsoluteSpeed
+                    };
                     EnvironmentManager.Instance.SendMessage(new Message(MessageId.Control.PTZMoveAbsoluteCommand, data), camera.FQID);
                     return true;
 

@@ -337,13 +337,13 @@ namespace MilestoneCommon.PluginDescription
             {
                 if (InactivePersistedConnections.TryGetValue(deviceId, out inactiveConnectionDetails))
                 {
-                    InactivePersistedConnections.TryRemove(deviceId, out var value);
+                    InactivePersistedConnections.TryRemove(deviceId, out _);
                 }
             }
 
             if (ActiveConnections.TryGetValue(deviceId, out var connectionDetails))
             {
-                ActiveConnections.TryRemove(deviceId, out var value);
+                ActiveConnections.TryRemove(deviceId, out _);
                 StopConnection(connectionDetails);
             }
 
@@ -359,7 +359,7 @@ namespace MilestoneCommon.PluginDescription
         {
             try
             {
-                ConnectionsByRecorderId.TryRemove(connectionDetails?.ServerId?.Id ?? Guid.Empty, out var value);
+                ConnectionsByRecorderId.TryRemove(connectionDetails?.ServerId?.Id ?? Guid.Empty, out _);
 
                 new LoggingOracle(MilestoneSdkManager.LastIntegrationName).WriteToLog(LogLevel.Information, "Stopping Milestone persisted connection.");
 
@@ -428,7 +428,7 @@ namespace MilestoneCommon.PluginDescription
             {
                 ConnectionDetails.LoggingOracle.LogPersistedConnectionLost(ConnectionDetails.Device);
             }
-            ActiveConnections.TryRemove(ConnectionDetails.Id, out var value);
+            ActiveConnections.TryRemove(ConnectionDetails.Id, out _);
 
             lock (Locker)
             {
@@ -452,7 +452,7 @@ namespace MilestoneCommon.PluginDescription
                     {
                         if (ConnectToRecorder(value))
                         {
-                            InactivePersistedConnections.TryRemove(value.Id, out var value2);
+                            InactivePersistedConnections.TryRemove(value.Id, out _);
                             ActiveConnections[value.Id] = value;
                             value.LoggingOracle.LogPersistedConnectionRestored(value.Device);
                         }

@@ -176,8 +176,7 @@ namespace MilestonePlugin.PluginDescription
 					//so we maintain the other properties and fields
 					existingRecorderData.Details = recorderConnection;
 
-					var recorderAttributesString = SerializeHelper.SerializeItem(existingRecorderData);
-					return recorderAttributesString;
+					return SerializeHelper.SerializeItem(existingRecorderData);
 
 				case DeviceType.VideoCamera:
 					var itemData = attributes as MilestoneItemData;
@@ -204,8 +203,8 @@ namespace MilestonePlugin.PluginDescription
 
 		public string SerializePluginObject(object data)
 		{
-			if (data is BaseCommand)
-				return SerializeHelper.SerializeItem(data as BaseCommand);
+			if (data is BaseCommand command)
+				return SerializeHelper.SerializeItem(command);
 
 			return null;
 		}
@@ -296,14 +295,12 @@ namespace MilestonePlugin.PluginDescription
 			if (item == null)
 				throw new Exception("SendPTZCommand given invalid device guid: " + request.DeviceInfo.ID + " which was not found on any connected recorders");
 
-			var camera = item;
-
-			MilestonePTZController.SendPTZCommand(new LoggingOracle(IntegrationName, HostInterface, recorderDetails.LogVerbosity), request, recorderDetails, camera);
+			MilestonePTZController.SendPTZCommand(new LoggingOracle(IntegrationName, HostInterface, recorderDetails.LogVerbosity), request, recorderDetails, item);
 		}
 
 		public Type RetrieveCommandEditorType(long commandId)
 		{
-			return ((MilestoneCommandType)(int)commandId).RetrieveEditorType(); //convert the enum back to our type
+			return ((MilestoneCommandType)commandId).RetrieveEditorType(); //convert the enum back to our type
 		}
 
 		public List<PluginCommand> GetCommands(DeviceInfo device)
@@ -313,12 +310,12 @@ namespace MilestonePlugin.PluginDescription
 
 		public object GetCommand(long commandId, string serializedCommandData)
 		{
-			return ((MilestoneCommandType)(int)commandId).GetCommand(SerializeHelper.DeserializeItem<BaseCommand>(serializedCommandData));
+			return ((MilestoneCommandType)commandId).GetCommand(SerializeHelper.DeserializeItem<BaseCommand>(serializedCommandData));
 		}
 
 		public bool InvokeCommand(DeviceInfo deviceInfo, long commandId, string serializedCommandData)
 		{
-			return MilestoneCommandInvoker.InvokeCommand(deviceInfo, (MilestoneCommandType)(int)commandId, SerializeHelper.DeserializeItem<BaseCommand>(serializedCommandData), IntegrationName, HostInterface, RequiredVersionLicense);
+			return MilestoneCommandInvoker.InvokeCommand(deviceInfo, (MilestoneCommandType)commandId, SerializeHelper.DeserializeItem<BaseCommand>(serializedCommandData), IntegrationName, HostInterface, RequiredVersionLicense);
 		}
 
 		public static ILicencePlateRecognitionInterface LPRInterface { get; private set; }
